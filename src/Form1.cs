@@ -68,6 +68,8 @@ namespace SmartMover
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+
+			md5Hasher = MD5.Create();
 		}
 		//*******************************************************************************
 		// METHOD:	Main()
@@ -244,6 +246,7 @@ namespace SmartMover
 			this.lvStatus.TabIndex = 1;
 			this.lvStatus.View = System.Windows.Forms.View.Details;
 			this.lvStatus.DoubleClick += new System.EventHandler(this.lvStatus_DoubleClick);
+			this.lvStatus.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.ColumnClick);
 			// 
 			// columnHeader1
 			// 
@@ -593,7 +596,7 @@ namespace SmartMover
 		private void btnGo_Click(object sender, System.EventArgs e)
 		{
 			lvStatus.ListViewItemSorter = null;
-			// Processing runs on a separate thread, but it reads and updates controls directly.
+			// Processing runs on a separate thread; it reads controls directly and updates them on this one.
 			oThread = new Thread (new ThreadStart (this.StartProcessing));
 			oThread.Priority = ThreadPriority.BelowNormal;
 			oThread.Start();
@@ -605,6 +608,12 @@ namespace SmartMover
 		//*******************************************************************************
 		private void EnableButtons(Boolean bEnabled)
 		{
+			if (InvokeRequired)
+			{
+				Invoke( new MethodInvoker( delegate { EnableButtons( bEnabled ); } ) );
+				return;
+			}
+
 			btnAbort.Enabled				=		!bEnabled;
 			
 			btnGo.Enabled					=
@@ -628,10 +637,8 @@ namespace SmartMover
 		{
 			EnableButtons(false);
 
-			lvStatus.Items.Clear();
-			// Form.ActiveForm is null when this window is not active, so this line can throw
-			// before the try block starts. SetCaption guards the later calls for the same reason.
-			Form.ActiveForm.Text = "Smart Mover - Processing...";
+			Invoke( new MethodInvoker( lvStatus.Items.Clear ) );
+			SetCaption( "Smart Mover - Processing..." );
 			nFilesMoved = 0;
 			nFilesDeleted = 0;
 			nDirectoriesCreated = 0;
@@ -699,6 +706,12 @@ namespace SmartMover
 		//*******************************************************************************
 		private void SetCaption( string sText )
 		{
+			if (InvokeRequired)
+			{
+				Invoke( new MethodInvoker( delegate { SetCaption( sText ); } ) );
+				return;
+			}
+
 			try
 			{
 				Form.ActiveForm.Text = sText;
@@ -713,6 +726,12 @@ namespace SmartMover
 		//*******************************************************************************
 		private void ShowStats( string sStatus, bool bForceShow )
 		{
+			if (InvokeRequired)
+			{
+				Invoke( new MethodInvoker( delegate { ShowStats( sStatus, bForceShow ); } ) );
+				return;
+			}
+
 			// Only once per second
 			if ( !bForceShow && !(DateTime.Now.Subtract( dLastUpdate ) > new TimeSpan( 0, 0, 1 )) )
 				return;
@@ -926,7 +945,7 @@ namespace SmartMover
 				}
 			}
 	
-			Update();
+			Invoke( new MethodInvoker( Update ) );
 		}
 		//*******************************************************************************
 		// METHOD:	IsSameCRC()
@@ -945,8 +964,6 @@ namespace SmartMover
 			// FileMode.Open with the default access asks for read and write, so a read-only or
 			// locked file throws here. The exception ends the whole run in StartProcessing.
 			FileStream oFS1 = oFI1.Open( FileMode.Open );
-			// md5Hasher is never assigned in the code shown. It must be set before a hash
-			// comparison runs.
 			MD5CompareResult1 = md5Hasher.ComputeHash( oFS1 );
 			oFS1.Close();
 
@@ -989,6 +1006,12 @@ namespace SmartMover
 		//*******************************************************************************
 		private void AddStatus( string sAction, string sMessage, string sFile, Color oColor)
 		{
+			if (InvokeRequired)
+			{
+				Invoke( new MethodInvoker( delegate { AddStatus( sAction, sMessage, sFile, oColor ); } ) );
+				return;
+			}
+
 			ListViewItem lv = new ListViewItem();
 			lv.Text = sAction;
 			lv.ForeColor = oColor;
@@ -1010,6 +1033,12 @@ namespace SmartMover
 		//*******************************************************************************
 		private void ReplaceStatus( string sAction, string sMessage, string sFile, Color oColor)
 		{
+			if (InvokeRequired)
+			{
+				Invoke( new MethodInvoker( delegate { ReplaceStatus( sAction, sMessage, sFile, oColor ); } ) );
+				return;
+			}
+
 			// This rewrites the row most recently added by AddStatus. It throws if no row has been
 			// added yet.
 			lvPreviousItem.Text = sAction;
