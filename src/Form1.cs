@@ -398,7 +398,8 @@ namespace SmartMover
 		{
 			if (sbdevent.Panel == statusBarPanel1)
 			{
-				sbdevent.Graphics.DrawString( statusBarPanel1.Text, this.Font, new SolidBrush(this.ForeColor), sbdevent.Bounds );
+				using (SolidBrush oBrush = new SolidBrush(this.ForeColor))
+					sbdevent.Graphics.DrawString( statusBarPanel1.Text, this.Font, oBrush, sbdevent.Bounds );
 			}
 		}
 
@@ -490,6 +491,7 @@ namespace SmartMover
 			{
 				ex.GetType();
 			}
+			rkEnumServices.Close();
 
 			// Enable Go button if applicable
 			EnableGoButton();
@@ -548,6 +550,7 @@ namespace SmartMover
 
 			// Window state
 			rkEnumServices.SetValue( "WindowState", this.WindowState.ToString() );
+			rkEnumServices.Close();
 		}
 		//*******************************************************************************
 		// METHOD:	btnSourceFolders_Click()
@@ -596,7 +599,7 @@ namespace SmartMover
 		private void btnGo_Click(object sender, System.EventArgs e)
 		{
 			lvStatus.ListViewItemSorter = null;
-			// Processing runs on a separate thread; it reads controls directly and updates them on this one.
+			// Processing runs on a separate thread; it reads the folders and Simulate directly, and checks the filter and updates controls on this one.
 			oThread = new Thread (new ThreadStart (this.StartProcessing));
 			oThread.Priority = ThreadPriority.BelowNormal;
 			oThread.Start();
@@ -758,6 +761,9 @@ namespace SmartMover
 		//*******************************************************************************
 		private bool IsFolderInFilter (string sDirectory)
 		{
+			if (InvokeRequired)
+				return (bool)Invoke( new Func<string, bool>( IsFolderInFilter ), sDirectory );
+
 			// Matching is case-insensitive substring search on the full path. Items are not
 			// trimmed, so in "a, b" the second item is " b" with a leading space. An empty item,
 			// as in "a;;b" or a trailing ";", matches every path.
@@ -818,10 +824,11 @@ namespace SmartMover
 
 			// The target path is made by plain text replacement of the source root. Example:
 			// "D:\In\a\b" with source "D:\In" and target "E:\Out" becomes "E:\Out\a\b". The
-			// replacement is case-sensitive and hits every occurrence of the root text.
-			if ( !Directory.Exists( sDirectory.Replace( sSourceDirectory, sTargetDirectory ) ) )
+			// replacement is case-sensitive and hits every occurrence of the root text. A separator
+			// at the end of the root, as in "D:\", is left out of the replaced text.
+			if ( !Directory.Exists( sDirectory.Replace( sSourceDirectory.TrimEnd( Path.DirectorySeparatorChar ), sTargetDirectory ) ) )
 			{	
-				string sNewDirectory = sDirectory.Replace( sSourceDirectory, sTargetDirectory );
+				string sNewDirectory = sDirectory.Replace( sSourceDirectory.TrimEnd( Path.DirectorySeparatorChar ), sTargetDirectory );
 				if ( bWrite )
 					Directory.CreateDirectory( sNewDirectory );
 				
@@ -837,7 +844,7 @@ namespace SmartMover
 				oFIS = new FileInfo(sFile);
 				nFileSize = oFIS.Length;
 
-				sTargetFile = sFile.Replace(sSourceDirectory, sTargetDirectory);
+				sTargetFile = sFile.Replace(sSourceDirectory.TrimEnd( Path.DirectorySeparatorChar ), sTargetDirectory);
 
 				// Does the target file exist?
 				if ( File.Exists( sTargetFile ) )
@@ -931,8 +938,8 @@ namespace SmartMover
 				ProcessDirectory( s, sSourceDirectory, sTargetDirectory );
 			}
 
-			// Finally, remove the parent directory if empty
-			if (bWrite && Directory.GetFiles(sDirectory).GetLength(0) == 0 && Directory.GetDirectories(sDirectory).GetLength(0) == 0)
+			// Finally, remove the parent directory if empty, but keep the source folder itself
+			if (bWrite && sDirectory != sSourceDirectory && Directory.GetFiles(sDirectory).GetLength(0) == 0 && Directory.GetDirectories(sDirectory).GetLength(0) == 0)
 			{
 				try
 				{
@@ -961,15 +968,12 @@ namespace SmartMover
 			byte[]				MD5CompareResult1;
 			byte[]				MD5CompareResult2;
 
-			// FileMode.Open with the default access asks for read and write, so a read-only or
-			// locked file throws here. The exception ends the whole run in StartProcessing.
-			FileStream oFS1 = oFI1.Open( FileMode.Open );
-			MD5CompareResult1 = md5Hasher.ComputeHash( oFS1 );
-			oFS1.Close();
+			// Both files are opened for reading only, and closed even when hashing throws.
+			using (FileStream oFS1 = oFI1.OpenRead())
+				MD5CompareResult1 = md5Hasher.ComputeHash( oFS1 );
 
-			FileStream oFS2 = oFI2.Open( FileMode.Open );
-			MD5CompareResult2 = md5Hasher.ComputeHash( oFS2 );
-			oFS2.Close();
+			using (FileStream oFS2 = oFI2.OpenRead())
+				MD5CompareResult2 = md5Hasher.ComputeHash( oFS2 );
 				
 			// Both hashes are compared as hex strings, so equal byte content gives equal strings.
 			return BitConverter.ToString( MD5CompareResult1 ) == BitConverter.ToString( MD5CompareResult2 );

@@ -254,6 +254,12 @@ namespace SmartMover.Tests
 			Assert.False( Directory.Exists( sIn + "/show" ) || Directory.Exists( sIn + "/other" ) );
 			Assert.True( Find<Button>( "btnGo" ).Enabled && Find<Button>( "btnSourceFolders" ).Enabled );
 			Assert.False( Find<Button>( "btnAbort" ).Enabled );
+
+			// A source folder that ends with a separator, as a drive root does
+			File( "in/sub/c.txt", "c" );
+			Find<ListBox>( "SourceFolders" ).Items[0] = sIn + Path.DirectorySeparatorChar;
+			Run( false );
+			Assert.Equal( "c", System.IO.File.ReadAllText( sOut + "/sub/c.txt" ) );
 		}
 
 		[Fact]
