@@ -410,17 +410,17 @@ namespace SmartMover
 		//*******************************************************************************
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
-			RegistryKey rkEnumServices;
+			RegistryKey rkSettings;
 			
 			// Read settings from the registry
-			rkEnumServices = Registry.CurrentUser;
-			rkEnumServices = rkEnumServices.CreateSubKey( c_sRegKey );
+			rkSettings = Registry.CurrentUser;
+			rkSettings = rkSettings.CreateSubKey( c_sRegKey );
 
 			string [] sFolders;
 			int i;
 				
 			// Source folders
-			string sSourcefolders = (string)rkEnumServices.GetValue( "SourceFolders" );
+			string sSourcefolders = (string)rkSettings.GetValue( "SourceFolders" );
 			if (sSourcefolders != null)
 			{ 
 				sFolders = sSourcefolders.Split(';');
@@ -436,22 +436,22 @@ namespace SmartMover
 			}
 			
 			// Target folder
-			TargetFolder.Text = (string)rkEnumServices.GetValue( "TargetFolder");
+			TargetFolder.Text = (string)rkSettings.GetValue( "TargetFolder");
 			
 			// Filter
-			FolderFilter.Text = (string)rkEnumServices.GetValue( "FolderFilter" );
+			FolderFilter.Text = (string)rkSettings.GetValue( "FolderFilter" );
 			
 			// Simulate
-			if ((string)rkEnumServices.GetValue( "Simulate", "True") == "True") chkSimulate.Checked = true;
+			if ((string)rkSettings.GetValue( "Simulate", "True") == "True") chkSimulate.Checked = true;
 
 			// AutoScroll
-			if ((string)rkEnumServices.GetValue( "AutoScroll") == "True") chkAutoScroll.Checked = true;
+			if ((string)rkSettings.GetValue( "AutoScroll") == "True") chkAutoScroll.Checked = true;
 			
 			// Index of active filter mode
-			cbFilter.SelectedIndex = (int)rkEnumServices.GetValue( "FilterMode", 0 );
+			cbFilter.SelectedIndex = (int)rkSettings.GetValue( "FilterMode", 0 );
 			
 			// Get the CRC comparison setting
-			if ((string)rkEnumServices.GetValue( "ComputeCRC", "True") == "True") bComputeCRC = true;
+			if ((string)rkSettings.GetValue( "ComputeCRC", "True") == "True") bComputeCRC = true;
 
 
 			// Window settings
@@ -459,20 +459,20 @@ namespace SmartMover
 			{
 				// On first start these values are missing, the int cast throws, and the catch
 				// below leaves the window and column settings at their designer defaults.
-				int nClientWidth = (int)rkEnumServices.GetValue( "MainWindowWidth");
-				int nClientHeight = (int)rkEnumServices.GetValue( "MainWindowHeight");
-				int nLocationX = (int)rkEnumServices.GetValue( "LocationX" );
-				int nLocationY = (int)rkEnumServices.GetValue( "LocationY" );
+				int nClientWidth = (int)rkSettings.GetValue( "MainWindowWidth");
+				int nClientHeight = (int)rkSettings.GetValue( "MainWindowHeight");
+				int nLocationX = (int)rkSettings.GetValue( "LocationX" );
+				int nLocationY = (int)rkSettings.GetValue( "LocationY" );
 				
 				this.ClientSize = new Size( nClientWidth, nClientHeight );
 				this.Location = new Point( nLocationX, nLocationY );
 						
 				// Column width
-				columnHeader1.Width = (int)rkEnumServices.GetValue( "Column1Width" );
-				columnHeader2.Width = (int)rkEnumServices.GetValue( "Column2Width" );
+				columnHeader1.Width = (int)rkSettings.GetValue( "Column1Width" );
+				columnHeader2.Width = (int)rkSettings.GetValue( "Column2Width" );
 
 				// Window state
-				switch ((string)rkEnumServices.GetValue( "WindowState" ))
+				switch ((string)rkSettings.GetValue( "WindowState" ))
 				{
 					case "Maximized":
 						this.WindowState = FormWindowState.Maximized;
@@ -491,7 +491,7 @@ namespace SmartMover
 			{
 				ex.GetType();
 			}
-			rkEnumServices.Close();
+			rkSettings.Close();
 
 			// Enable Go button if applicable
 			EnableGoButton();
@@ -503,11 +503,11 @@ namespace SmartMover
 		//*******************************************************************************
 		private void Form1_Closed(object sender, System.EventArgs e)
 		{
-			RegistryKey rkEnumServices;
+			RegistryKey rkSettings;
 			
 			// Save settings
-			rkEnumServices = Registry.CurrentUser;
-			rkEnumServices = rkEnumServices.CreateSubKey( c_sRegKey );
+			rkSettings = Registry.CurrentUser;
+			rkSettings = rkSettings.CreateSubKey( c_sRegKey );
 
 			// Source folders
 			string sSourceFolders = "";
@@ -515,42 +515,42 @@ namespace SmartMover
 			{
 				sSourceFolders += sFolder + ";";
 			}
-			rkEnumServices.SetValue( "SourceFolders", sSourceFolders.Trim(';') );
+			rkSettings.SetValue( "SourceFolders", sSourceFolders.Trim(';') );
 			
 			// Target folder
-			rkEnumServices.SetValue( "TargetFolder", TargetFolder.Text );
+			rkSettings.SetValue( "TargetFolder", TargetFolder.Text );
 			
 			// Filter
-			rkEnumServices.SetValue( "FolderFilter", FolderFilter.Text );
+			rkSettings.SetValue( "FolderFilter", FolderFilter.Text );
 			
 			// Simulate
-			rkEnumServices.SetValue( "Simulate", chkSimulate.Checked );
+			rkSettings.SetValue( "Simulate", chkSimulate.Checked );
 
 			// AutoScroll
-			rkEnumServices.SetValue( "AutoScroll", chkAutoScroll.Checked );
+			rkSettings.SetValue( "AutoScroll", chkAutoScroll.Checked );
 			
 			// Index of active filter mode
-			rkEnumServices.SetValue( "FilterMode", cbFilter.SelectedIndex );
+			rkSettings.SetValue( "FilterMode", cbFilter.SelectedIndex );
 			
 			// CRC comparison
-			rkEnumServices.SetValue( "ComputeCRC", bComputeCRC );
+			rkSettings.SetValue( "ComputeCRC", bComputeCRC );
 
 			// Window state
 			if (this.WindowState == FormWindowState.Normal)
 			{
-				rkEnumServices.SetValue( "MainWindowWidth", this.ClientSize.Width );
-				rkEnumServices.SetValue( "MainWindowHeight", this.ClientSize.Height );
-				rkEnumServices.SetValue( "LocationX", this.Location.X );
-				rkEnumServices.SetValue( "LocationY", this.Location.Y );
+				rkSettings.SetValue( "MainWindowWidth", this.ClientSize.Width );
+				rkSettings.SetValue( "MainWindowHeight", this.ClientSize.Height );
+				rkSettings.SetValue( "LocationX", this.Location.X );
+				rkSettings.SetValue( "LocationY", this.Location.Y );
 			}
 			
 			// Column width
-			rkEnumServices.SetValue( "Column1Width", columnHeader1.Width );
-			rkEnumServices.SetValue( "Column2Width", columnHeader2.Width );
+			rkSettings.SetValue( "Column1Width", columnHeader1.Width );
+			rkSettings.SetValue( "Column2Width", columnHeader2.Width );
 
 			// Window state
-			rkEnumServices.SetValue( "WindowState", this.WindowState.ToString() );
-			rkEnumServices.Close();
+			rkSettings.SetValue( "WindowState", this.WindowState.ToString() );
+			rkSettings.Close();
 		}
 		//*******************************************************************************
 		// METHOD:	btnSourceFolders_Click()
