@@ -1020,8 +1020,8 @@ namespace SmartMover
 			lv.Text = sAction;
 			lv.ForeColor = oColor;
 			lv.Tag = sFile;
-			// The row is added before its message subitem, so SubItems[1] only exists after line
-			// 965 runs.
+			// The row is added before its message subitem, so SubItems[1] only exists after the
+			// SubItems.Add below runs.
 			lvStatus.Items.Add( lv );
 
 			if (chkAutoScroll.Checked)
