@@ -154,7 +154,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Jobs 1 and 2: settings
+		// Settings
 		//*******************************************************************************
 		[Fact]
 		public void Start_RestoresSettings()
@@ -190,7 +190,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Jobs 3, 4 and 5: folders
+		// Folders
 		//*******************************************************************************
 		[Fact]
 		public void FolderButtons_AddAndChooseFolders()
@@ -226,7 +226,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Jobs 6 and 7: runs
+		// Runs
 		//*******************************************************************************
 		[Fact]
 		public void MoveRun_MovesRenamesAndDeletesDuplicates()
@@ -293,7 +293,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 8: folder filter, and the target folder inside a source
+		// Folder filter, and the target folder inside a source
 		//*******************************************************************************
 		[Fact]
 		public void FolderFilter_SkipsSubfoldersOutsideIt()
@@ -316,7 +316,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 9: bad folders
+		// Bad folders
 		//*******************************************************************************
 		[Fact]
 		public void BadFolders_GiveErrorRows()
@@ -335,7 +335,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 10: abort
+		// Abort
 		//*******************************************************************************
 		[Fact]
 		public void Abort_StopsTheRun()
@@ -355,7 +355,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 11: auto-scroll
+		// Auto-scroll
 		//*******************************************************************************
 		[Fact]
 		public void AutoScroll_KeepsTheLastRowInView()
@@ -374,7 +374,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 12: open a logged file
+		// Open a logged file
 		//*******************************************************************************
 		[Fact]
 		public void OpenFile_RunsAnExecutableAndRefusesDataFiles()
@@ -406,7 +406,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 13: sort the log
+		// Sort the log
 		//*******************************************************************************
 		[Fact]
 		public void ColumnClick_SortsTheLogByThatColumn()
@@ -427,7 +427,7 @@ namespace SmartMover.Tests
 		}
 
 		//*******************************************************************************
-		// Job 14: status bar
+		// Status bar
 		//*******************************************************************************
 		[Fact]
 		public void StatusBar_ShowsCountsAndSizes()
