@@ -91,13 +91,13 @@ namespace SmartMover.Tests
 			return Find<ListView>( "lvStatus" ).Items.Cast<ListViewItem>().Select( lv => lv.Text + "|" + lv.SubItems[1].Text ).ToArray();
 		}
 
-		// GO, until the run sets the caption (an earlier run's is cleared first)
+		// GO, until the run sets the caption (an earlier run's is cleared first) and gives the buttons back
 		private string[] Run( bool bSimulate )
 		{
 			oForm.Text = "";
 			Find<CheckBox>( "chkSimulate" ).Checked = bSimulate;
 			Find<Button>( "btnGo" ).PerformClick();
-			WaitFor( () => oForm.Text.EndsWith( "Done" ) || oForm.Text.EndsWith( "Interrupted" ) );
+			WaitFor( () => (oForm.Text.EndsWith( "Done" ) || oForm.Text.EndsWith( "Interrupted" )) && Find<Button>( "btnGo" ).Enabled );
 			Assert.Equal( "Smart Mover - Done", oForm.Text );
 			return Rows();
 		}
@@ -347,10 +347,9 @@ namespace SmartMover.Tests
 			When( () => lvStatus.Items.Count > 10, Find<Button>( "btnAbort" ).PerformClick );
 
 			Find<Button>( "btnGo" ).PerformClick();
-			WaitFor( () => oForm.Text == "Smart Mover - Interrupted" );
+			WaitFor( () => oForm.Text == "Smart Mover - Interrupted" && Find<Button>( "btnGo" ).Enabled );
 			Assert.StartsWith( "Processing aborted by the user", Status() );
 			Assert.InRange( lvStatus.Items.Count, 11, 1999 );
-			Assert.True( Find<Button>( "btnGo" ).Enabled );
 			Assert.Equal( "Abort", Find<Button>( "btnAbort" ).Text );
 		}
 
